@@ -1,0 +1,49 @@
+using System.Collections;
+using System.Collections.Generic;
+using Autodesk.Bcg.Diagnostics.Serilog;
+
+namespace Autodesk.C4R.PAC
+{
+
+    /// <summary>
+    /// An exception passed as the message is logged by its Message text. A separate exception adds
+    /// only its Message, not the stack trace.
+    /// </summary>
+    public class PacLogFormatter : ILogFormatter
+    {
+        readonly JsonLogFormatter _jsonLogFormatter = new JsonLogFormatter();
+        public IEnumerable<string> FormatLogMessage(object message, System.Exception exception)
+        {
+            if (exception != null)
+            {
+                return FormatWithException(message, exception);
+            }
+            return FormatWithoutException(message);
+        }
+
+        private IEnumerable<string> FormatWithoutException(object message)
+        {
+            var content = DiscribeException(message);
+            return _jsonLogFormatter.FormatLogMessage(content);
+        }
+        private IEnumerable<string> FormatWithException(object message, System.Exception exception)
+        {
+            var content = DiscribeException(message);
+            var exceptionMessage = exception.Message;
+            // Dictionary messages get the error as an "Exception" entry. Add throws if that key
+            // already exists, and it changes the caller's dictionary.
+            if (content is IDictionary dict)
+            {
+                dict.Add("Exception", exceptionMessage);
+                return _jsonLogFormatter.FormatLogMessage(dict);
+            }
+            else
+            {
+                // Other messages become one string, e.g. "Sync failed. Timeout".
+                return _jsonLogFormatter.FormatLogMessage($"{content}. {exceptionMessage}");
+            }
+        }
+
+        private object DiscribeException(object message) => message is System.Exception ex ? ex.Message : message;
+    }
+}
