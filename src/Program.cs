@@ -14,7 +14,9 @@ using System.Globalization;
 using System.Threading;
 using Autodesk.C4R.PAC.Core.Application;
 using RevitAccelerator.UiInterop.Eventing;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 using Autodesk.C4R.PAC.Core.HelpingSystem;
 using Autodesk.C4R.PAC.Core.Settings;
 using Autodesk.C4R.PAC.Core.FilesystemUtils;
@@ -202,6 +204,7 @@ namespace Autodesk.C4R.PAC
 
         private static void RegisterDependencies(IExecutionContext context, string rootCachePath)
         {
+            context.Container.RegisterType<System.IO.Abstractions.IFileSystem, System.IO.Abstractions.FileSystem>(new ContainerControlledLifetimeManager());
             // ContainerControlledLifetimeManager gives one shared instance per registration.
             // rootCachePath is passed as a fixed constructor value.
             context.Container.RegisterType<ISettingsManager, SettingsManager>(new ContainerControlledLifetimeManager(), new InjectionConstructor(
