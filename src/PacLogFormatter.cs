@@ -23,12 +23,12 @@ namespace Autodesk.C4R.PAC
 
         private IEnumerable<string> FormatWithoutException(object message)
         {
-            var content = DiscribeException(message);
+            var content = DescribeException(message);
             return _jsonLogFormatter.FormatLogMessage(content);
         }
         private IEnumerable<string> FormatWithException(object message, System.Exception exception)
         {
-            var content = DiscribeException(message);
+            var content = DescribeException(message);
             var exceptionMessage = exception.Message;
             // Dictionary messages get the error as an "Exception" entry. Add throws if that key
             // already exists, and it changes the caller's dictionary.
@@ -44,6 +44,6 @@ namespace Autodesk.C4R.PAC
             }
         }
 
-        private object DiscribeException(object message) => message is System.Exception ex ? ex.Message : message;
+        private object DescribeException(object message) => message is System.Exception ex ? ex.Message : message;
     }
 }
