@@ -23,7 +23,7 @@ namespace Autodesk.C4R.PAC
         public CloudConfigPoller( ICloudConfigClient cloudConfigClient, ILog logger)
         {
             // Optional user setting in PAC'S app.config file
-            var pollConfigFrequency = System.Configuration.ConfigurationManager.AppSettings["PollConfigFrequencySec"];
+            var pollConfigFrequency = ConfigurationManager.AppSettings["PollConfigFrequencySec"];
             // A non-numeric setting makes Convert.ToInt32 throw, and construction fails.
             var pollConfigFrequencySecs = string.IsNullOrWhiteSpace(pollConfigFrequency) ? DefaultPollConfigFrequencySecs : Convert.ToInt32(pollConfigFrequency);
 

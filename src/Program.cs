@@ -164,9 +164,8 @@ namespace Autodesk.C4R.PAC
             var me = Process.GetCurrentProcess();
             var allMatchedProcesses = Process.GetProcessesByName(me.ProcessName);
             var instancesUnderCurrentSession = allMatchedProcesses.Count(x => x.SessionId == me.SessionId);
-            var result = instancesUnderCurrentSession > 1;
             ApplicationServices.Context.GetLogger().Info($"{instancesUnderCurrentSession} of {allMatchedProcesses.Length} instance(s) of PAC are running under session id {me.SessionId}.");
-            return result;
+            return instancesUnderCurrentSession > 1;
         }
 
         private static void InitLocalization()
