@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Bcg.Diagnostics.Serilog;
 
 namespace Autodesk.C4R.PAC
@@ -30,12 +31,12 @@ namespace Autodesk.C4R.PAC
         {
             var content = DescribeException(message);
             var exceptionMessage = exception.Message;
-            // Dictionary messages get the error as an "Exception" entry. Add throws if that key
-            // already exists, and it changes the caller's dictionary.
+            // Dictionary messages are copied, and the copy gets the error as an "Exception" entry.
             if (content is IDictionary dict)
             {
-                dict.Add("Exception", exceptionMessage);
-                return _jsonLogFormatter.FormatLogMessage(dict);
+                var entries = dict.Keys.Cast<object>().ToDictionary(key => key, key => dict[key]);
+                entries["Exception"] = exceptionMessage;
+                return _jsonLogFormatter.FormatLogMessage(entries);
             }
             else
             {
